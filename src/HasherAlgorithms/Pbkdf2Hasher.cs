@@ -1,9 +1,6 @@
 using JalneTec.PasswordManager.Interfaces;
 using Microsoft.AspNetCore.Cryptography.KeyDerivation;
 using System;
-using System.Linq;
-using System.Security.Cryptography;
-using System.Text;
 
 namespace JalneTec.PasswordManager.HasherAlgorithms
 {

@@ -1,4 +1,3 @@
-using JalneTec.PasswordManager.HasherAlgorithms;
 using JalneTec.PasswordManager.Interfaces;
 using System;
 using System.Linq;
