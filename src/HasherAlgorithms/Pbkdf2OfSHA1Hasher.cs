@@ -26,7 +26,7 @@ namespace JalneTec.PasswordManager.HasherAlgorithms
 
         public bool Equals(IPasswordHasher other)
         {
-            Pbkdf2OfSHA1Hasher second = (other as Pbkdf2OfSHA1Hasher);
+            Pbkdf2OfSHA1Hasher second = other as Pbkdf2OfSHA1Hasher;
             return second != null && pbkdf2Hasher.Equals(second.pbkdf2Hasher);
         }
 
@@ -91,15 +91,15 @@ namespace JalneTec.PasswordManager.HasherAlgorithms
             // then takes as its password.
             string sha1Hex = sha1Hasher.UnsafeHashPassword(password, guidHex);
 
-            PasswordVerificationResult pvr = pbkdf2Hasher.VerifyHashedPassword(sha1Hex, salt, hashedPassword);
+            PasswordVerificationResult verificationResult = pbkdf2Hasher.VerifyHashedPassword(sha1Hex, salt, hashedPassword);
             // Even a full match asks for a rehash so that v3 users move to the preferred scheme
             // once they have supplied their plain password.
-            if (pvr == PasswordVerificationResult.Success)
+            if (verificationResult == PasswordVerificationResult.Success)
             {
                 return PasswordVerificationResult.SuccessRehashNeeded;
             }
 
-            return pvr;
+            return verificationResult;
         }
     }
 }
