@@ -89,9 +89,9 @@ namespace JalneTec.PasswordManager.HasherAlgorithms
             string guidHex = guid.ToString("N");
             // Rebuilds the legacy SHA-1 value, salted with the 32-digit hex Guid, which PBKDF2
             // then takes as its password.
-            string sha1Hex = sha1Hasher.UnsafeHashPassword(password, guidHex);
+            string sha1Hash = sha1Hasher.UnsafeHashPassword(password, guidHex);
 
-            PasswordVerificationResult verificationResult = pbkdf2Hasher.VerifyHashedPassword(sha1Hex, salt, hashedPassword);
+            PasswordVerificationResult verificationResult = pbkdf2Hasher.VerifyHashedPassword(sha1Hash, salt, hashedPassword);
             // Even a full match asks for a rehash so that v3 users move to the preferred scheme
             // once they have supplied their plain password.
             if (verificationResult == PasswordVerificationResult.Success)
