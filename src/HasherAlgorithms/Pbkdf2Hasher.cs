@@ -71,7 +71,7 @@ namespace JalneTec.PasswordManager.HasherAlgorithms
             var saltBytes = Convert.FromBase64String(saltAndHashParts[3]);
             // Key length and iteration count come from the stored salt, not the options, so older
             // hashes still verify after the settings change.
-            string computedHashed = Convert.ToBase64String(KeyDerivation.Pbkdf2(
+            string computedHash = Convert.ToBase64String(KeyDerivation.Pbkdf2(
                   password: password,
                   salt: saltBytes,
                   prf: KeyDerivationPrf.HMACSHA256,
@@ -79,7 +79,7 @@ namespace JalneTec.PasswordManager.HasherAlgorithms
                   numBytesRequested: keyLength));
             // Compares every character so timing does not depend on where the first mismatch
             // occurs.
-            if (!FixedTimeEquals(computedHashed, hashedPassword))
+            if (!FixedTimeEquals(computedHash, hashedPassword))
             {
                 return PasswordVerificationResult.Failed;
             }
@@ -129,9 +129,9 @@ namespace JalneTec.PasswordManager.HasherAlgorithms
             // stored v2 and v3 hash fail to verify.
             var prf = KeyDerivationPrf.HMACSHA256; //For legacy Net Core Identity purpose
             var hashBytes = KeyDerivation.Pbkdf2(password, saltBytes, prf, hasherOptions.IterationCount, hasherOptions.KeyLength);
-            var hashedSalt = string.Join("$", "v2", hasherOptions.KeyLength, hasherOptions.IterationCount, Convert.ToBase64String(saltBytes));
+            var salt = string.Join("$", "v2", hasherOptions.KeyLength, hasherOptions.IterationCount, Convert.ToBase64String(saltBytes));
             var hashedPassword = Convert.ToBase64String(hashBytes);
-            return (hashedSalt, hashedPassword);
+            return (salt, hashedPassword);
 
         }
 
